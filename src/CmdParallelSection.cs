@@ -208,11 +208,10 @@ namespace EllaNia
 
 				case PlanViewPlane.TopClipPlane:
 					level = doc.GetElement(vr.GetLevelId(PlanViewPlane.TopClipPlane)) as Level;
-					// With no top level, elevation is still 0.0 here, so the result is 2 m (in
-					// feet) above project zero.
+					// With no top level, falls back to 2 m above the view's own level.
 					if (level == null)
 						//没有顶标高
-						return elevation + 6.561679790026247;
+						return currentHeight + 6.561679790026247;
 					elevation = level.get_Parameter(BuiltInParameter.LEVEL_ELEV).AsDouble();
 					return elevation + vr.GetOffset(PlanViewPlane.TopClipPlane);
 				case PlanViewPlane.BottomClipPlane:

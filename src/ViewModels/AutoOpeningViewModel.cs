@@ -1796,11 +1796,11 @@ namespace EllaNia.ViewModels
                     .Select(x => x.PipeDiameter)
                     .FirstIndex(x => x == PToOInt);
             int diameterOffset = 0;
-            // When the marker sorts last (the pipe is larger than every table entry), the entry at
-            // that index is read instead of the next one.
+            // The copy holds the sorted table rows before the marker, so the entry at that index is
+            // the first row not smaller than the pipe; when the marker sorts last, it is the marker.
             if (index != pipeOpeningSizeSetting_Round.Count - 1)
             {
-                diameterOffset = pipeOpeningSizeSetting_Round.ElementAt(index + 1).OpeningDiameter;
+                diameterOffset = pipeOpeningSizeSetting_Round.ElementAt(index).OpeningDiameter;
             }
             else
             { 
@@ -1828,8 +1828,8 @@ namespace EllaNia.ViewModels
             int hdOffset = 0;
             if (index != openingDict.Count - 1)
             {
-                szOffset = openingDict.ElementAt(index + 1).OpeningWidth;
-                hdOffset = openingDict.ElementAt(index + 1).OpeningHeight;
+                szOffset = openingDict.ElementAt(index).OpeningWidth;
+                hdOffset = openingDict.ElementAt(index).OpeningHeight;
             }
             else
             {
