@@ -258,7 +258,7 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector(Document document)
         {
-            this.document = document ?? throw new ArgumentNullException(nameof(document));
+            this.document = document;
         }
 
         public FilteredElementCollector(Document document, ICollection<ElementId> elementIds)
@@ -328,7 +328,7 @@ namespace Autodesk.Revit.DB
 
         public Transaction(Document document, string name)
         {
-            this.document = document ?? throw new ArgumentNullException(nameof(document));
+            this.document = document;
         }
 
         public TransactionStatus Start()
@@ -376,7 +376,7 @@ namespace Autodesk.Revit.DB
 
         public TransactionGroup(Document document, string name)
         {
-            this.document = document ?? throw new ArgumentNullException(nameof(document));
+            this.document = document;
         }
 
         public TransactionStatus Start()
@@ -436,8 +436,6 @@ namespace Autodesk.Revit.Creation
         // The instance takes the category of the symbol's family.
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType)
         {
-            if (location == null || symbol == null)
-                throw new ArgumentNullException(location == null ? nameof(location) : nameof(symbol));
             if (symbol.Document != document)
                 throw new ArgumentException("The symbol is not in the document.");
             return document.AddElement(new FamilyInstance(symbol, location));

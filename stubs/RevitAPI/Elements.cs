@@ -260,7 +260,7 @@ namespace Autodesk.Revit.DB
             get => curve;
             set
             {
-                curve = value ?? throw new ArgumentNullException(nameof(value));
+                curve = value;
                 owner.OnLocationChanged();
             }
         }
@@ -336,8 +336,6 @@ namespace Autodesk.Revit.DB
 
         public static Wall Create(Document document, Curve curve, ElementId levelId, bool structural)
         {
-            if (curve == null)
-                throw new ArgumentNullException(nameof(curve));
             if (!(document.GetElement(levelId) is Level))
                 throw new ArgumentException("levelId is not a level of the document.");
             var wall = new Wall { Category = new Category(BuiltInCategory.OST_Walls), Name = "Wall" };
@@ -473,8 +471,6 @@ namespace Autodesk.Revit.DB
         // Places the linked document in the host with the given transform.
         public static RevitLinkInstance Create(Document host, Document linked, Transform transform)
         {
-            if (linked == null || transform == null)
-                throw new ArgumentNullException(linked == null ? nameof(linked) : nameof(transform));
             var link = new RevitLinkInstance { transform = new Transform(transform), linkDocument = linked, Name = "Link" };
             return host.AddElement(link);
         }

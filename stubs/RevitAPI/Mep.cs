@@ -51,8 +51,8 @@ namespace Autodesk.Revit.DB
 
         public Connector(Element owner, XYZ origin, Domain domain, ConnectorType connectorType)
         {
-            Owner = owner ?? throw new ArgumentNullException(nameof(owner));
-            Origin = origin ?? throw new ArgumentNullException(nameof(origin));
+            Owner = owner;
+            Origin = origin;
             Domain = domain;
             ConnectorType = connectorType;
         }
@@ -75,8 +75,6 @@ namespace Autodesk.Revit.DB
         // Joins both sides; joining an already joined pair changes nothing.
         public void ConnectTo(Connector connector)
         {
-            if (connector == null)
-                throw new ArgumentNullException(nameof(connector));
             if (connector.Owner == Owner)
                 throw new ArgumentException("A connector cannot be connected to a connector of the same element.");
             if (refs.Contains(connector))

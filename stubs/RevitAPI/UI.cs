@@ -51,7 +51,7 @@ namespace Autodesk.Revit.UI
     {
         public ExternalCommandData(UIApplication application)
         {
-            Application = application ?? throw new ArgumentNullException(nameof(application));
+            Application = application;
             View = application.ActiveUIDocument.ActiveView;
         }
 
@@ -64,7 +64,7 @@ namespace Autodesk.Revit.UI
     {
         public UIApplication(UIDocument activeUIDocument)
         {
-            ActiveUIDocument = activeUIDocument ?? throw new ArgumentNullException(nameof(activeUIDocument));
+            ActiveUIDocument = activeUIDocument;
             activeUIDocument.Application = this;
             Application = new ApplicationServices.Application();
         }
@@ -84,7 +84,7 @@ namespace Autodesk.Revit.UI
 
         public UIControlledApplication(UIApplication application)
         {
-            this.application = application ?? throw new ArgumentNullException(nameof(application));
+            this.application = application;
         }
 
         public event EventHandler<ViewActivatedEventArgs> ViewActivated
@@ -100,7 +100,7 @@ namespace Autodesk.Revit.UI
 
         public UIDocument(Document document)
         {
-            Document = document ?? throw new ArgumentNullException(nameof(document));
+            Document = document;
             Selection = new Selection.Selection(document);
         }
 
@@ -117,8 +117,6 @@ namespace Autodesk.Revit.UI
             get => Document.ActiveView;
             set
             {
-                if (value == null)
-                    throw new ArgumentNullException(nameof(value));
                 if (Document.GetElement(value.Id) != value)
                     throw new ArgumentException("The view is not in this document.");
                 if (Document.OpenTransaction != null)
@@ -174,7 +172,7 @@ namespace Autodesk.Revit.UI
         }
 
         public static ExternalEvent Create(IExternalEventHandler handler) =>
-            new ExternalEvent(handler ?? throw new ArgumentNullException(nameof(handler)));
+            new ExternalEvent(handler);
 
         // Queues the handler; Pending when it is already queued.
         public ExternalEventRequest Raise()
@@ -259,7 +257,7 @@ namespace Autodesk.Revit.UI.Selection
             this.document = document;
         }
 
-        public void QueuePick(Reference reference) => queue.Add(reference ?? throw new ArgumentNullException(nameof(reference)));
+        public void QueuePick(Reference reference) => queue.Add(reference);
 
         public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
         {

@@ -232,8 +232,6 @@ namespace Autodesk.Revit.DB
         // empty and its transform must be orthonormal and right-handed.
         public static ViewSection CreateSection(Document document, ElementId viewFamilyTypeId, BoundingBoxXYZ sectionBox)
         {
-            if (sectionBox == null)
-                throw new ArgumentNullException(nameof(sectionBox));
             if (!(document.GetElement(viewFamilyTypeId) is ViewFamilyType type) || type.ViewFamily != ViewFamily.Section)
                 throw new ArgumentException("viewFamilyTypeId is not a section view family type.");
             if (!(sectionBox.Min.X < sectionBox.Max.X && sectionBox.Min.Y < sectionBox.Max.Y && sectionBox.Min.Z < sectionBox.Max.Z))
