@@ -111,8 +111,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public int Erase(Connector item) => connectors.Remove(item) ? 1 : 0;
-
         public ConnectorSetIterator ForwardIterator() => new ConnectorSetIterator(connectors.ToList());
 
         public IEnumerator GetEnumerator() => ForwardIterator();
@@ -141,7 +139,7 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        // The element's own set: Insert and Erase change it.
+        // The element's own set: Insert changes it.
         public ConnectorSet Connectors { get; } = new ConnectorSet(Enumerable.Empty<Connector>());
     }
 

@@ -282,8 +282,6 @@ namespace Autodesk.Revit.DB
 
     public class ParameterFilterElement : FilterElement
     {
-        private List<ElementId> categories;
-
         private ParameterFilterElement()
         {
         }
@@ -293,11 +291,9 @@ namespace Autodesk.Revit.DB
         {
             if (string.IsNullOrEmpty(name) || document.Elements.OfType<FilterElement>().Any(f => f.Name == name))
                 throw new ArgumentException("The filter name is empty or already in use.");
-            var filter = new ParameterFilterElement { Name = name, categories = categories.ToList() };
+            var filter = new ParameterFilterElement { Name = name };
             return document.AddElement(filter);
         }
-
-        public ICollection<ElementId> GetCategories() => categories.ToList();
     }
 
     // A new one overrides nothing: invalid colours, no pattern, transparency 0.
