@@ -1,6 +1,7 @@
 // Replaces the maker's BGYCommon library (its source is not available); written from its callers in EllaNia.
-// WindowsBaseView (the base window of EllaNia's views, written in code so XAML can use it as a root)
-// and NumericTextBox (a text box taking digits only).
+// WindowsBaseView (the base window of EllaNia's views, written in code so XAML can use it as a root;
+// it has no system title bar, so each window closes only through its own buttons, and it is moved by
+// dragging it) and NumericTextBox (a text box taking digits only).
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -13,6 +14,14 @@ namespace BGYCommon
 		public WindowsBaseView(Window owner)
 		{
 			if (owner != null) Owner = owner;
+			WindowStyle = WindowStyle.None;
+		}
+
+		/// <summary>A left-button press that no control handled drags the window.</summary>
+		protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+		{
+			base.OnMouseLeftButtonDown(e);
+			if (!e.Handled) DragMove();
 		}
 	}
 
