@@ -196,8 +196,9 @@ namespace EllaNia
 				}
 				catch (Exception ex)
 				{
-					// Any other failure ends the command, after the same cleanup as a requested
-					// exit.
+					// Any other failure is shown, then ends the command after the same cleanup as a
+					// requested exit.
+					new Dialog("程序运行出错：" + ex.Message, "提示").ShowDialog();
 					viewModel.Unsubscribe();
 					viewModel.SaveWpfOption();
 					break;

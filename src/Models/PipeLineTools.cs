@@ -393,7 +393,7 @@ namespace EllaNia.Models
             }
 
             //调整管线
-            if (!isOnStart)
+            if (!isOnStart && !isOnEnd)
             {
                 // The copy inherits type, size and parameters, then is trimmed to the start piece.
                 ICollection<ElementId> collection = ElementTransformUtils.CopyElement(document, mepCurve.Id, new XYZ(0, 0, 0));
@@ -449,6 +449,13 @@ namespace EllaNia.Models
                 locationCurve.Curve = downLine;
                 newMepCurves.Add(mepCurve);
                 SetlocationCurve(element, downLine as Line);
+            }
+            else if (!isOnStart)
+            {
+                // With no end piece the original is shortened in place to become the start piece.
+                locationCurve.Curve = upLine;
+                newMepCurves.Add(mepCurve);
+                SetlocationCurve(element, upLine as Line);
             }
             return newMepCurves;
         }
@@ -524,7 +531,8 @@ namespace EllaNia.Models
             double lsHeight = 0;
             if (pipeline is Duct)
             {
-                lsHeight = pipeline.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM).AsDouble();
+                // A round duct has no height parameter; its diameter stands in, as for the width.
+                lsHeight = (pipeline.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM) ?? pipeline.get_Parameter(BuiltInParameter.RBS_CURVE_DIAMETER_PARAM)).AsDouble();
             }
             else if (pipeline is CableTray)
             {

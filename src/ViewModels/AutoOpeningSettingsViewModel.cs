@@ -619,7 +619,9 @@ namespace EllaNia.ViewModels
                 }
                 else
                 {
-                    // This all-zero row is the fallback for an empty table.
+                    // This all-zero row is the fallback for an empty table. The field is cleared
+                    // first so that the setter wires the row's handlers.
+                    _RectOpenSizeDict = null;
                     RectOpenSizeDict = new ObservableCollection<PipeOpeningSizeSetting_Rect>
                 {
                      new PipeOpeningSizeSetting_Rect(0,0,0)
@@ -650,6 +652,7 @@ namespace EllaNia.ViewModels
                 }
                 else
                 {
+                    _RoundOpenSizeDict = null;
                     RoundOpenSizeDict = new ObservableCollection<PipeOpeningSizeSetting_Round>
                 {
                      new PipeOpeningSizeSetting_Round(0,0)

@@ -969,7 +969,7 @@ namespace EllaNia.ViewModels
                     {
                         GetPipelineWidthAndHeight(p, out width, out height);
                     }
-                    Element newOpening = CreateNewOpening(m_Doc, openingSymbol, insertPnt, wallElem, width, height);
+                    Element newOpening = CreateNewOpening(m_Doc, openingSymbol, insertPnt, wallElem, width, height, 0, linkDocTransform);
                     if (newOpening != null)
                     {
                         openingIds.Add(newOpening.Id);
@@ -1006,11 +1006,14 @@ namespace EllaNia.ViewModels
                             var linkPipeIds = linkPipeFc.Select(x => x.Id).ToList();
                             if (linkPipeIds.Count > 0)
                             {
+                                // Moved copies for this link alone, so other links still start from
+                                // the host-model solids.
+                                var linkWallSolids = wallSolids;
                                 if (linkDocTransform == null)
                                 {
-                                    wallSolids = wallSolids.ApplyTransform(linkDocTf.Inverse).ToList();
+                                    linkWallSolids = wallSolids.ApplyTransform(linkDocTf.Inverse).ToList();
                                 }
-                                foreach (var wallSolid in wallSolids)
+                                foreach (var wallSolid in linkWallSolids)
                                 {
                                     try
                                     {
@@ -1040,6 +1043,13 @@ namespace EllaNia.ViewModels
                     var pipe = tuple.Item1;
                     var linkDocTf = tuple.Item2;
                     var linkDoc = tuple.Item3;
+                    if (IsFilterTooSmallPipe && pipe is Pipe)
+                    {
+                        if (EllaNia.Models.PipeLineTools.GetPipelineElemWidth(pipe) <= double.Parse(TooSmallPipeDiameter) / 304.8)
+                        {
+                            continue;
+                        }
+                    }
                     Line pipeLine = PipeLineTools.GetPipeLocLine(pipe);
                     // The linked curve's line is moved into host coordinates to match wallFaces.
                     pipeLine = pipeLine.CreateTransformed(linkDocTf) as Line;
@@ -1097,23 +1107,23 @@ namespace EllaNia.ViewModels
                 }
             }
 
-            // All cuts are made in a single transaction after the openings exist. The first
-            // exception ends the loop, and the cuts already made remain when the transaction
-            // closes.
-            if (openingIds.Count > 0)
+            // All cuts are made in a single transaction after the openings exist. A cut that
+            // fails is counted as a failure and the rest are still cut. As for linked hosts in
+            // CreateOpeningByPipe, no cut is attempted when the host lives in a link.
+            if (openingIds.Count > 0 && linkDocTransform == null)
             {
                 SysTransaction.TransStart(doc, "剪切");
-                try
+                foreach (var o in openingIds)
                 {
-                    foreach (var o in openingIds)
+                    try
                     {
                         var openingElem = doc.GetElement(o);
                         ExecuteVoidCut(doc, wallElem, openingElem);
                     }
-                }
-                catch
-                {
-
+                    catch
+                    {
+                        failedTimes++;
+                    }
                 }
                 SysTransaction.TransEnd();
             }
@@ -1372,7 +1382,7 @@ namespace EllaNia.ViewModels
                     }
                     // For linked hosts no cut is attempted. The host lives in another document, so
                     // only the opening is placed.
-                    Element newOpening = CreateNewOpening(m_Doc, openingSymbol, insertPnt, cuWallElem, width, height);
+                    Element newOpening = CreateNewOpening(m_Doc, openingSymbol, insertPnt, cuWallElem, width, height, 0, linkDocTf);
                     if (newOpening != null)
                     {
                         openingIds.Add(newOpening.Id);
@@ -1401,6 +1411,7 @@ namespace EllaNia.ViewModels
                 try
                 {
                     List<Element> hadCheckedOpenings = new List<Element>();
+                    List<Element> mergedOpenings = new List<Element>();
                     foreach (var op in openings)
                     {
                         if (hadCheckedOpenings.Contains(op))
@@ -1417,8 +1428,9 @@ namespace EllaNia.ViewModels
                             List<Tuple<XYZ, XYZ, Element>> minAndMaxPntList = new List<Tuple<XYZ, XYZ, Element>>();
                             if (intsOpenings.Count > 1)
                             {
-                                // The originals are recorded here, and every recorded opening is
-                                // deleted at the end.
+                                // The originals are recorded here so they are not grouped again.
+                                // Only those of a group whose merged opening was made are deleted
+                                // at the end.
                                 hadCheckedOpenings.AddRange(intsOpenings);
                                 foreach (var io in intsOpenings)
                                 {
@@ -1473,7 +1485,11 @@ namespace EllaNia.ViewModels
                                 // A merged opening is always rectangular, whatever shape the
                                 // grouped openings had.
                                 Element newOpening = CreateNewOpening(m_Doc, openingSymbol, insertPnt, lastGroupOpeningCuElem, newOpeningWidth, newOpeningHeight, cutWallOutHeight);
+                                // Without a host the opening cannot be placed, and the group keeps
+                                // its originals.
+                                if (newOpening == null) continue;
                                 openingIds.Add(newOpening.Id);
+                                mergedOpenings.AddRange(intsOpenings);
 
                                 try
                                 {
@@ -1490,10 +1506,10 @@ namespace EllaNia.ViewModels
 
                         }
                     }
-                    // All grouped originals are deleted in one transaction, and their ids are
-                    // taken out of the returned list.
+                    // The originals of every merged group are deleted in one transaction, and their
+                    // ids are taken out of the returned list.
                     SysTransaction.TransStart(m_Doc, "删除洞口");
-                    var deleteIds = hadCheckedOpenings.Select(x => x.Id).ToList();
+                    var deleteIds = mergedOpenings.Select(x => x.Id).ToList();
                     openingIds.RemoveRange(deleteIds);
                     m_Doc.Delete(deleteIds);
                     SysTransaction.TransEnd();
@@ -1594,8 +1610,9 @@ namespace EllaNia.ViewModels
         /// <param name="width">插入洞口的宽度（管道直径）</param>
         /// <param name="height">插入洞口的高度（矩形洞口需写入）</param>
         /// <param name="length">洞口长度</param>
+        /// <param name="wallTransform">目标构件所在链接的变换（构件在链接中时）</param>
         /// <returns></returns>
-        private Element CreateNewOpening(Document doc, FamilySymbol openingSymbol, XYZ insertPnt, Element wallElem, double width, double height = 0, double length = 0)
+        private Element CreateNewOpening(Document doc, FamilySymbol openingSymbol, XYZ insertPnt, Element wallElem, double width, double height = 0, double length = 0, Transform wallTransform = null)
         {
             FamilyInstance newOpening = null;
             try
@@ -1635,7 +1652,7 @@ namespace EllaNia.ViewModels
                     throw new Exception();
                 }
                 //旋转洞口方向
-                XYZ YDir = wCurve.Direction;
+                XYZ YDir = wallTransform == null ? wCurve.Direction : wallTransform.OfVector(wCurve.Direction);
                 Transform trf = new Transform(Transform.Identity);
                 trf.BasisX = YDir;
                 newOpening.ApplyTransform(trf, insertPnt);
@@ -1774,9 +1791,9 @@ namespace EllaNia.ViewModels
         /// <summary>
         /// Picks a round opening diameter from the user table, which holds "pipe diameter|opening
         /// diameter" pairs in millimetres. The pipe size is added to a copy of the table as a
-        /// marker entry with an opening size of 0. Its position in the table sorted by pipe
-        /// diameter then decides which entry's opening diameter is used. The result is returned in
-        /// feet.
+        /// marker entry whose opening size is the pipe size itself. Its position in the table
+        /// sorted by pipe diameter then decides which entry's opening diameter is used. The result
+        /// is returned in feet.
         /// </summary>
         private double GetPipeOpeningDiameter_Round(double plDiameter)
         {
@@ -1789,15 +1806,16 @@ namespace EllaNia.ViewModels
             int PToOInt = Convert.ToInt32(Math.Ceiling(plDiameter * 304.8));
             // The marker is appended to a fresh copy made from RoundOpenSizeDict, so the stored
             // settings are never changed. An empty table leaves only the marker, whose opening
-            // size is 0.
-            pipeOpeningSizeSetting_Round.Add(new PipeOpeningSizeSetting_Round(PToOInt, 0));
+            // size is the pipe size. The copy is sorted as the index below is.
+            pipeOpeningSizeSetting_Round.Add(new PipeOpeningSizeSetting_Round(PToOInt, PToOInt));
+            pipeOpeningSizeSetting_Round = new ObservableCollection<PipeOpeningSizeSetting_Round>(pipeOpeningSizeSetting_Round.OrderBy(x => x.PipeDiameter));
             var index = pipeOpeningSizeSetting_Round
                     .OrderBy(x => x.PipeDiameter)
                     .Select(x => x.PipeDiameter)
                     .FirstIndex(x => x == PToOInt);
             int diameterOffset = 0;
-            // The copy holds the sorted table rows before the marker, so the entry at that index is
-            // the first row not smaller than the pipe; when the marker sorts last, it is the marker.
+            // The entry at that index in the sorted copy is the first row not smaller than the pipe;
+            // when the marker sorts last, it is the marker, which gives the pipe size.
             if (index != pipeOpeningSizeSetting_Round.Count - 1)
             {
                 diameterOffset = pipeOpeningSizeSetting_Round.ElementAt(index).OpeningDiameter;
@@ -1818,8 +1836,10 @@ namespace EllaNia.ViewModels
         {
             ObservableCollection<PipeOpeningSizeSetting_Rect> openingDict = ConvertString2Size_Rect(RectOpenSizeDict);//读取方矩形开洞的字典
             int PToOInt = Convert.ToInt32(Math.Ceiling(plDiameter * 304.8));
-            // Marker row with width and height 0, appended to a copy of RectOpenSizeDict.
-            openingDict.Add(new PipeOpeningSizeSetting_Rect(PToOInt, 0, 0));
+            // Marker row with the pipe size as width and height, appended to a copy of
+            // RectOpenSizeDict, which is then sorted as the index below is.
+            openingDict.Add(new PipeOpeningSizeSetting_Rect(PToOInt, PToOInt, PToOInt));
+            openingDict = new ObservableCollection<PipeOpeningSizeSetting_Rect>(openingDict.OrderBy(x => x.PipeDiameter));
             var index = openingDict
                     .OrderBy(x => x.PipeDiameter)
                     .Select(x => x.PipeDiameter)
@@ -1952,15 +1972,14 @@ namespace EllaNia.ViewModels
                     var mepCurveSelFilter = SelFilter.GetElementFilter(allowedTypes);
                     var curveLocationSelFilter = SelFilter.GetElementFilter(elem =>
                     {
-                        // Curves without a straight location line are accepted here. Only curves
-                        // whose direction Z rounds to exactly 1 are rejected, so a curve pointing
-                        // straight down (Z of -1) still passes.
+                        // Curves without a straight location line are accepted here. Curves whose
+                        // direction Z rounds to 1 or -1, drawn upward or downward, are rejected.
                         Line curveLocation = PipeLineTools.GetPipeLocLine(elem);
                         if (curveLocation == null)
                         {
                             return true;
                         }
-                        return curveLocation.Direction.Z.Round() != 1;
+                        return Math.Abs(curveLocation.Direction.Z).Round() != 1;
                     });
                     return SelFilter.GetLogicalAndFilter(mepCurveSelFilter, curveLocationSelFilter, false);
                 }
@@ -2053,7 +2072,7 @@ namespace EllaNia.ViewModels
                         {
                             return true;
                         }
-                        if (curveLocation.Direction.Z.Round() != 1)
+                        if (Math.Abs(curveLocation.Direction.Z).Round() != 1)
                         {
                             return true;
                         }

@@ -42,17 +42,16 @@ namespace EllaNia.Tests
 
         [Theory]
         [InlineData("rectDuct", 500, 250.0)]
-        [InlineData("roundDuct", 350, null)] // no height: only rectangular openings ask for it
+        [InlineData("roundDuct", 350, 350.0)] // no height parameter: its diameter
         [InlineData("pipe", 110, 110.0)]
         [InlineData("tray", 300, 150.0)]
         [InlineData("conduit", 32, 32.0)]
         [InlineData("other", 0, 0.0)]
-        public void WidthAndHeightByKind(string kind, double widthMm, double? heightMm)
+        public void WidthAndHeightByKind(string kind, double widthMm, double heightMm)
         {
-            var e = Make(new Host(), kind, widthMm, heightMm ?? 0);
+            var e = Make(new Host(), kind, widthMm, heightMm);
             Assert.Equal(widthMm / 304.8, PipeLineTools.GetPipelineElemWidth(e), 9);
-            if (heightMm.HasValue)
-                Assert.Equal(heightMm.Value / 304.8, PipeLineTools.GetPipelineHeight(e), 9);
+            Assert.Equal(heightMm / 304.8, PipeLineTools.GetPipelineHeight(e), 9);
         }
 
         [Fact]
@@ -161,6 +160,19 @@ namespace EllaNia.Tests
 
             Assert.Same(pipe, Assert.Single(pieces));
             Near(new XYZ(0.5, 0, 0), PipeLineTools.GetPipeLocLine(pipe).GetEndPoint(0));
+            Assert.Single(new FilteredElementCollector(h.Doc).OfClass(typeof(Autodesk.Revit.DB.Plumbing.Pipe)));
+        }
+
+        [Fact]
+        public void SplitNearEndGivesOnlyStartPiece()
+        {
+            var h = new Host();
+            var pipe = h.Pipe(O, E);
+            var pieces = PipeLineTools.SliceMEPCurveIntoTwo(pipe, new XYZ(9.95, 0, 0), h.Doc, 1);
+
+            Assert.Same(pipe, Assert.Single(pieces));
+            var line = PipeLineTools.GetPipeLocLine(pipe);
+            Near(O, line.GetEndPoint(0)); Near(new XYZ(9.45, 0, 0), line.GetEndPoint(1));
             Assert.Single(new FilteredElementCollector(h.Doc).OfClass(typeof(Autodesk.Revit.DB.Plumbing.Pipe)));
         }
     }
