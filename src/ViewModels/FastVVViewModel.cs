@@ -34,6 +34,8 @@ namespace EllaNia.ViewModels
         private ExternalEvent _EditFltHandlerEvent;
         private DeleteViewFiltersHandler _DeleFiltersHandler;
         private ExternalEvent _DeleFltHandlerEvent;
+        private DeleteViewFiltersHandler _DeleProjFiltersHandler;
+        private ExternalEvent _DeleProjFltHandlerEvent;
         private WindowBtnCommand _WindowBtnCommand;
         private UIApplication m_UIApp;
         private Autodesk.Revit.ApplicationServices.Application m_App;
@@ -150,11 +152,13 @@ namespace EllaNia.ViewModels
             this.IniCommands();
             this._EditFiltersHandler = new EditViewFiltersHandler();
             // Model edits must run inside a Revit API context, so they are queued through
-            // ExternalEvent. The handler reads initDataList only when Revit runs it, so the list
-            // set last before that moment is the one applied.
+            // ExternalEvent. Edits made before Revit runs the handler are added to its lists,
+            // which it empties once applied.
             this._EditFltHandlerEvent = ExternalEvent.Create(this._EditFiltersHandler);
             this._DeleFiltersHandler = new DeleteViewFiltersHandler();
             this._DeleFltHandlerEvent = ExternalEvent.Create(this._DeleFiltersHandler);
+            this._DeleProjFiltersHandler = new DeleteViewFiltersHandler();
+            this._DeleProjFltHandlerEvent = ExternalEvent.Create(this._DeleProjFiltersHandler);
 
             if (SDCApp.SDC_Application != null)
             {
@@ -185,7 +189,8 @@ namespace EllaNia.ViewModels
             this.m_ActiveView = this.m_Doc.ActiveView;
             this.m_WpfWin = wpfWin;
 
-            var filterIds = this.m_ActiveView.GetFilters(); //获取所有过滤器Id
+            // A view that takes no graphic overrides (a schedule, say) has no filters to list.
+            var filterIds = this.m_ActiveView.AreGraphicsOverridesAllowed() ? this.m_ActiveView.GetFilters() : new List<ElementId>(); //获取所有过滤器Id
             var filterDatas = new List<ViewFilterData>();
             foreach (var id in filterIds)
             {
@@ -335,7 +340,8 @@ namespace EllaNia.ViewModels
                 };
                 dataList.Add(initData);
             }
-            this._EditFiltersHandler.initDataList = dataList;
+            if (this._EditFiltersHandler.initDataList == null) this._EditFiltersHandler.initDataList = dataList;
+            else this._EditFiltersHandler.initDataList.AddRange(dataList);
             //另开线程执行
             this._EditFltHandlerEvent.Raise();
         }
@@ -408,7 +414,7 @@ namespace EllaNia.ViewModels
             }
             this.FiltersItemSource = RemainFiltersItemSource;
             this._DeleFiltersHandler.IsDeleteFormProject = false;
-            this._DeleFiltersHandler.needDeleFilterIds = Ids;
+            this._DeleFiltersHandler.needDeleFilterIds.AddRange(Ids);
             this._DeleFltHandlerEvent.Raise();
         }
 
@@ -439,9 +445,9 @@ namespace EllaNia.ViewModels
                 }
             }
             this.FiltersItemSource = RemainFiltersItemSource;
-            this._DeleFiltersHandler.IsDeleteFormProject = true;
-            this._DeleFiltersHandler.needDeleFilterIds = Ids;
-            this._DeleFltHandlerEvent.Raise();
+            this._DeleProjFiltersHandler.IsDeleteFormProject = true;
+            this._DeleProjFiltersHandler.needDeleFilterIds.AddRange(Ids);
+            this._DeleProjFltHandlerEvent.Raise();
         }
 
         /// <summary>
@@ -465,9 +471,10 @@ namespace EllaNia.ViewModels
         /// </summary>
         private void SelectAllAction()
         {
-            // Virtualization is switched off so that every row gets a container and can be
-            // selected in the loop. It stays off afterwards.
+            // Virtualization is switched off and the layout brought up to date, so that every
+            // row has a container and can be selected in the loop. It stays off afterwards.
             this.m_WpfWin.dg.EnableRowVirtualization = false;
+            this.m_WpfWin.dg.UpdateLayout();
             for (int i = 0; i < m_WpfWin.dg.Items.Count; i++)
             {
                 if (m_WpfWin.dg.ItemContainerGenerator.ContainerFromIndex(i) is DataGridRow row)
@@ -567,21 +574,19 @@ namespace EllaNia.ViewModels
                                     else
                                     {
                                         overrideGraphicSettings.SetProjectionLineColor(new Autodesk.Revit.DB.Color(R, G, B));
-
-                                        // Fill is applied only when line color is also checked and
-                                        // the color is not white. The fill uses the same RGB as
-                                        // the line.
-                                        if (IsFillColorChecked)
-                                        {
-                                            var collector = new FilteredElementCollector(doc);
-                                            collector.OfClass(typeof(FillPatternElement));
-                                            // Takes the first solid fill pattern in the document.
-                                            // First throws if the document has none.
-                                            var pattern = collector.First(f => (f as FillPatternElement).GetFillPattern().IsSolidFill) as FillPatternElement;
-                                            overrideGraphicSettings.SetSurfaceForegroundPatternColor(new Autodesk.Revit.DB.Color(R, G, B));
-                                            overrideGraphicSettings.SetSurfaceForegroundPatternId(pattern.Id);
-                                        }
                                     }
+                                }
+                                // Fill is applied when fill color is checked and the color is not
+                                // white. The fill uses the same RGB as the line.
+                                if (IsFillColorChecked && !(R == 255 && G == 255 && B == 255))
+                                {
+                                    var collector = new FilteredElementCollector(doc);
+                                    collector.OfClass(typeof(FillPatternElement));
+                                    // Takes the first solid fill pattern in the document.
+                                    // First throws if the document has none.
+                                    var pattern = collector.First(f => (f as FillPatternElement).GetFillPattern().IsSolidFill) as FillPatternElement;
+                                    overrideGraphicSettings.SetSurfaceForegroundPatternColor(new Autodesk.Revit.DB.Color(R, G, B));
+                                    overrideGraphicSettings.SetSurfaceForegroundPatternId(pattern.Id);
                                 }
                                 // Transparency is written for every visible filter, whichever
                                 // checkboxes are set.
@@ -593,6 +598,7 @@ namespace EllaNia.ViewModels
                     doc.Regenerate();
                     trans.Commit();
                 }
+                initDataList = null;
             }
 
             public string GetName()
@@ -606,9 +612,9 @@ namespace EllaNia.ViewModels
             public List<ElementId> needDeleFilterIds = new List<ElementId>();
             public bool IsDeleteFormProject;
             /// <summary>
-            /// Both modes reuse the same id list. The IsDeleteFormProject flag chosen last before
-            /// Revit runs this decides whether filters are deleted from the document or only
-            /// removed from the active view.
+            /// The view model keeps one handler for each mode, so IsDeleteFormProject decides
+            /// whether the listed filters are deleted from the document or only removed from the
+            /// active view. The list is emptied once applied.
             /// </summary>
             public void Execute(UIApplication app)
             {
@@ -631,6 +637,7 @@ namespace EllaNia.ViewModels
                     doc.Regenerate();
                     trans.Commit();
                 }
+                needDeleFilterIds.Clear();
             }
             public string GetName()
             {

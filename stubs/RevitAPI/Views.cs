@@ -93,6 +93,9 @@ namespace Autodesk.Revit.DB
             set => cropBox = value?.Copy();
         }
 
+        // Schedules and sheets draw no model graphics to override.
+        public bool AreGraphicsOverridesAllowed() => ViewType != ViewType.Schedule && ViewType != ViewType.DrawingSheet;
+
         public ICollection<ElementId> GetFilters() => filters.Select(f => f.FilterId).ToList();
 
         public void AddFilter(ElementId filterElementId)

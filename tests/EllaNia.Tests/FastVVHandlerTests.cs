@@ -40,6 +40,7 @@ namespace EllaNia.Tests
             var white = Filter(h, "white");
             h.Plan.SetFilterOverrides(white.Id, new OverrideGraphicSettings().SetProjectionLineColor(red));
             var fill = Filter(h, "fill");
+            var fillOnly = Filter(h, "fillOnly");
             var solid = new FilteredElementCollector(h.Doc).OfClass(typeof(FillPatternElement)).First();
 
             Raise(h, new FastVVViewModel.EditViewFiltersHandler
@@ -50,6 +51,7 @@ namespace EllaNia.Tests
                     Row(h, line, true, new byte[] { 10, 20, 30 }, 40, true, false),
                     Row(h, white, true, new byte[] { 255, 255, 255, 0 }, 0, true, true),
                     Row(h, fill, true, new byte[] { 7, 8, 9 }, 0, true, true),
+                    Row(h, fillOnly, true, new byte[] { 4, 5, 6 }, 0, false, true),
                 }
             });
 
@@ -71,6 +73,11 @@ namespace EllaNia.Tests
             o = h.Plan.GetFilterOverrides(fill.Id);
             Assert.Equal(solid.Id, o.SurfaceForegroundPatternId);
             Assert.Equal(new byte[] { 7, 8, 9 }, new[] { o.SurfaceForegroundPatternColor.Red, o.SurfaceForegroundPatternColor.Green, o.SurfaceForegroundPatternColor.Blue });
+
+            o = h.Plan.GetFilterOverrides(fillOnly.Id); // fill checked alone: fill, no line colour
+            Assert.False(o.ProjectionLineColor.IsValid);
+            Assert.Equal(solid.Id, o.SurfaceForegroundPatternId);
+            Assert.Equal(new byte[] { 4, 5, 6 }, new[] { o.SurfaceForegroundPatternColor.Red, o.SurfaceForegroundPatternColor.Green, o.SurfaceForegroundPatternColor.Blue });
         }
 
         [Theory]
