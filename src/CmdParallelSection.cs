@@ -115,7 +115,7 @@ namespace EllaNia
 						try
 						{
 							vt = collector.OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>().Where(m => m.ViewFamily == ViewFamily.Section)
-								.FirstOrDefault();
+								.First();
 						}
 						catch (Exception e)
 						{

@@ -75,7 +75,7 @@ namespace EllaNia.Tests
             TaskDialog.Shown.Clear();
             Run(h);
 
-            Assert.Equal(new[] { "无法生成剖面，请重新执行命令。" }, TaskDialog.Shown);
+            Assert.Equal(new[] { "未找到剖面视图族，请载入剖面族后再运行本程序。" }, TaskDialog.Shown);
             Assert.Same(h.Plan, h.UiDoc.ActiveView);
             Assert.Equal(0, Sections(h));
         }
