@@ -1805,17 +1805,18 @@ namespace EllaNia.ViewModels
             // order.
             int PToOInt = Convert.ToInt32(Math.Ceiling(plDiameter * 304.8));
             // The marker is appended to a fresh copy made from RoundOpenSizeDict, so the stored
-            // settings are never changed. An empty table leaves only the marker, whose opening
-            // size is the pipe size. The copy is sorted as the index below is.
-            pipeOpeningSizeSetting_Round.Add(new PipeOpeningSizeSetting_Round(PToOInt, PToOInt));
+            // settings are never changed. The copy's rows are sorted first and the marker follows
+            // them. An empty table leaves only the marker, whose opening size is the pipe size.
             pipeOpeningSizeSetting_Round = new ObservableCollection<PipeOpeningSizeSetting_Round>(pipeOpeningSizeSetting_Round.OrderBy(x => x.PipeDiameter));
+            pipeOpeningSizeSetting_Round.Add(new PipeOpeningSizeSetting_Round(PToOInt, PToOInt));
             var index = pipeOpeningSizeSetting_Round
                     .OrderBy(x => x.PipeDiameter)
                     .Select(x => x.PipeDiameter)
                     .FirstIndex(x => x == PToOInt);
             int diameterOffset = 0;
-            // The entry at that index in the sorted copy is the first row not smaller than the pipe;
-            // when the marker sorts last, it is the marker, which gives the pipe size.
+            // The copy holds the sorted table rows before the marker, so the entry at that index is
+            // the first row not smaller than the pipe; when the marker sorts last, it is the marker,
+            // which gives the pipe size.
             if (index != pipeOpeningSizeSetting_Round.Count - 1)
             {
                 diameterOffset = pipeOpeningSizeSetting_Round.ElementAt(index).OpeningDiameter;
@@ -1836,10 +1837,10 @@ namespace EllaNia.ViewModels
         {
             ObservableCollection<PipeOpeningSizeSetting_Rect> openingDict = ConvertString2Size_Rect(RectOpenSizeDict);//读取方矩形开洞的字典
             int PToOInt = Convert.ToInt32(Math.Ceiling(plDiameter * 304.8));
-            // Marker row with the pipe size as width and height, appended to a copy of
-            // RectOpenSizeDict, which is then sorted as the index below is.
-            openingDict.Add(new PipeOpeningSizeSetting_Rect(PToOInt, PToOInt, PToOInt));
+            // Marker row with the pipe size as width and height, appended after the sorted rows of
+            // a copy of RectOpenSizeDict.
             openingDict = new ObservableCollection<PipeOpeningSizeSetting_Rect>(openingDict.OrderBy(x => x.PipeDiameter));
+            openingDict.Add(new PipeOpeningSizeSetting_Rect(PToOInt, PToOInt, PToOInt));
             var index = openingDict
                     .OrderBy(x => x.PipeDiameter)
                     .Select(x => x.PipeDiameter)
