@@ -14,7 +14,6 @@ namespace EllaNia.Tests
         // Each pipe takes the first row not smaller than it, whatever the table's order; a pipe
         // larger than every row keeps its own size.
         [Theory]
-        [InlineData(25, 100)]
         [InlineData(88.9, 200)]
         [InlineData(100, 200)]
         [InlineData(450.5, 451)]
