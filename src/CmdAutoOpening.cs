@@ -35,7 +35,6 @@ namespace EllaNia
 		public override void MyExcute()
 		{
 			var uiapp = cmdRvt.UiApp;
-			var application = uiapp.Application;
 			var uidoc = uiapp.ActiveUIDocument;
 			var doc = uidoc.Document;
 			// The view types are a fixed list of Chinese names. When the current view is outside
@@ -56,7 +55,7 @@ namespace EllaNia
 			MyCommTools.SetWindowPosition(wpfWin, uidoc);
 			wpfWin.Show();
 			var i = 0;
-			var i_MopDialog = 0;
+			var failedTimes = 0;
 			var isESC = false;
 			var elemIds = new List<ElementId>();
 			// Each pass is one pick round. Only cancelling with IsExitLoop set, or any other
@@ -69,7 +68,7 @@ namespace EllaNia
 						if (viewModel.IsPickComponentMode)
 						{
 							var filter = viewModel.GetCurrentSelFilter(false, false);
-							var refer = (from m in uidoc.Selection.PickObjects(ObjectType.Element, filter, "请选择要开洞的建筑构件") select m).ToList();
+							var refer = uidoc.Selection.PickObjects(ObjectType.Element, filter, "请选择要开洞的建筑构件").ToList();
 							// The group is assimilated so that all openings of one pick round
 							// become a single undo step.
 							using (var tranGroup = new TransactionGroup(doc, "一键开洞"))
@@ -79,9 +78,9 @@ namespace EllaNia
 								foreach (var reference in refer)
 								{
 									var element = doc.GetElement(reference);
-									// i_MopDialog is passed by ref and accumulated across the
+									// failedTimes is passed by ref and accumulated across the
 									// whole batch; it is reported and reset in finally.
-									var createdOpenList = viewModel.CreateOpeningByWall(element, uiapp, ref i_MopDialog);
+									var createdOpenList = viewModel.CreateOpeningByWall(element, uiapp, ref failedTimes);
 									// In component mode resultIds is replaced per element and
 									// merging runs per element, so openings of different picked
 									// elements are never merged together.
@@ -91,14 +90,14 @@ namespace EllaNia
 									elemIds.AddRange(resultIds);
 								}
 
-								i = elemIds.Count();
+								i = elemIds.Count;
 								tranGroup.Assimilate();
 							}
 						}
 						else
 						{
 							var pipeFilter = viewModel.GetCurrentSelFilter(true, false);
-							var pipeRefer = (from m in uidoc.Selection.PickObjects(ObjectType.Element, pipeFilter, "请拾取管线") select m).ToList();
+							var pipeRefer = uidoc.Selection.PickObjects(ObjectType.Element, pipeFilter, "请拾取管线").ToList();
 							using (var tranGroup = new TransactionGroup(doc, "一键开洞"))
 							{
 								tranGroup.Start();
@@ -106,7 +105,7 @@ namespace EllaNia
 								foreach (var reference in pipeRefer)
 								{
 									var pipe = doc.GetElement(reference);
-									var createdOpenList = viewModel.CreateOpeningByPipe(pipe, uiapp, ref i_MopDialog);
+									var createdOpenList = viewModel.CreateOpeningByPipe(pipe, uiapp, ref failedTimes);
 									resultIds.AddRange(createdOpenList);
 								}
 
@@ -125,8 +124,7 @@ namespace EllaNia
 						if (viewModel.IsPickComponentMode)
 						{
 							var filter = viewModel.GetCurrentSelFilter(false, true);
-							var refer = (from m in uidoc.Selection.PickObjects(ObjectType.LinkedElement, filter, "请选择要开洞的建筑构件") select m)
-								.ToList();
+							var refer = uidoc.Selection.PickObjects(ObjectType.LinkedElement, filter, "请选择要开洞的建筑构件").ToList();
 							using (var tranGroup = new TransactionGroup(doc, "一键开洞"))
 							{
 								tranGroup.Start();
@@ -141,7 +139,7 @@ namespace EllaNia
 									var transform = revitLinkInstance.GetTransform();
 									var linkDoc = revitLinkInstance.GetLinkDocument();
 									var element = linkDoc.GetElement(reference.LinkedElementId);
-									var createdOpenList = viewModel.CreateOpeningByWall(element, uiapp, ref i_MopDialog, transform, linkDoc);
+									var createdOpenList = viewModel.CreateOpeningByWall(element, uiapp, ref failedTimes, transform, linkDoc);
 									resultIds = createdOpenList;
 									if (viewModel.IsMergeOpening) resultIds = viewModel.MergeOpening(createdOpenList, uiapp);
 
@@ -155,7 +153,7 @@ namespace EllaNia
 						else
 						{
 							var pipeFilter = viewModel.GetCurrentSelFilter(true, true);
-							var pipeRefer = (from m in uidoc.Selection.PickObjects(ObjectType.LinkedElement, pipeFilter, "请拾取管线") select m).ToList();
+							var pipeRefer = uidoc.Selection.PickObjects(ObjectType.LinkedElement, pipeFilter, "请拾取管线").ToList();
 							using (var tranGroup = new TransactionGroup(doc, "一键开洞"))
 							{
 								tranGroup.Start();
@@ -166,7 +164,7 @@ namespace EllaNia
 									var transform = revitLinkInstance.GetTransform();
 									var linkDoc = revitLinkInstance.GetLinkDocument();
 									var pipe = linkDoc.GetElement(reference.LinkedElementId);
-									var createdOpenList = viewModel.CreateOpeningByPipe(pipe, uiapp, ref i_MopDialog, transform, linkDoc);
+									var createdOpenList = viewModel.CreateOpeningByPipe(pipe, uiapp, ref failedTimes, transform, linkDoc);
 									resultIds.AddRange(createdOpenList);
 								}
 
@@ -179,7 +177,7 @@ namespace EllaNia
 						}
 					}
 				}
-				catch (Autodesk.Revit.Exceptions.OperationCanceledException ex)
+				catch (Autodesk.Revit.Exceptions.OperationCanceledException)
 				{
 					// ESC while IsExitLoop is false only ends the current pick. isESC makes
 					// finally skip the status print and keep the counters.
@@ -209,10 +207,10 @@ namespace EllaNia
 					// count of created or merged openings and then zeroes it for the next round.
 					if (!isESC)
 					{
-						viewModel.PrintRunStatue(i, i_MopDialog);
+						viewModel.PrintRunStatue(i, failedTimes);
 						elemIds.Clear();
 						i = 0;
-						i_MopDialog = 0;
+						failedTimes = 0;
 					}
 					else
 					{

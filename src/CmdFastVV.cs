@@ -18,7 +18,6 @@ namespace EllaNia
 		public override void MyExcute()
 		{
 			var uiapp = cmdRvt.UiApp;
-			var application = uiapp.Application;
 			var uidoc = uiapp.ActiveUIDocument;
 			var doc = uidoc.Document;
 			var activeView = doc.ActiveView;

@@ -19,10 +19,8 @@ namespace EllaNia
 		public override void MyExcute()
 		{
 			var uiapp = cmdRvt.UiApp;
-			var application = uiapp.Application;
 			var uidoc = uiapp.ActiveUIDocument;
 			var doc = uidoc.Document;
-			var activeView = uidoc.ActiveGraphicalView;
 			var unconsideredTypes = ViewTypeJudger.IsInViewTypes(cmdRvt.View, "楼层平面、天花板平面、结构平面、立面、剖面、详图、三维视图",
 				out var gotErrViewType);
 			if (!gotErrViewType)
@@ -33,9 +31,8 @@ namespace EllaNia
 			}
 			try
 			{
-				Reference pipeReference = null;
 				var pipeFilter = new PipelineSelectionFilter(true);
-				pipeReference = uidoc.Selection.PickObject(ObjectType.Element, pipeFilter, "请拾取管线");
+				var pipeReference = uidoc.Selection.PickObject(ObjectType.Element, pipeFilter, "请拾取管线");
 				var lc = doc.GetElement(pipeReference).Location as LocationCurve;
 				var curve = lc.Curve;
 				var start = curve.GetEndPoint(0);
@@ -57,17 +54,13 @@ namespace EllaNia
 				// be zero. -X is used instead so the transform stays valid.
 				if (tubeDir.Normalize().IsParallelTo(XYZ.BasisZ, tolerance)) tubeDir = new XYZ(-1, 0, 0);
 
-				var view = doc.ActiveView;
 				var maxPipeZ = start.Z > end.Z ? start : end;
 				var minPipeZ = start.Equals(maxPipeZ) ? end : start;
 
 				// The offsets are metres in Revit's internal feet: 3 m above the higher end and 5
 				// m below the lower end.
-				var upward = maxPipeZ.Z + 9.84251968503937;
-				var downward = minPipeZ.Z - 16.404199475065617;
-
-				var upperBound = upward;
-				var lowerBound = downward;
+				var upperBound = maxPipeZ.Z + 9.84251968503937;
+				var lowerBound = minPipeZ.Z - 16.404199475065617;
 
 				var mp = new XYZ((start.X + end.X) / 2, (start.Y + end.Y) / 2, (start.Z + end.Z) / 2);
 				// Box X spans the half length plus 1 m on each side. Example: a 10 ft pipe gives
@@ -117,7 +110,7 @@ namespace EllaNia
 							vt = collector.OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>().Where(m => m.ViewFamily == ViewFamily.Section)
 								.First();
 						}
-						catch (Exception e)
+						catch (Exception)
 						{
 							var dialog = new Dialog("未找到剖面视图族，请载入剖面族后再运行本程序。", "提示");
 							dialog.ShowDialog();
@@ -136,7 +129,7 @@ namespace EllaNia
 						// allow switching the active view while a transaction is open.
 						uidoc.ActiveView = vs;
 					}
-					catch (Exception e)
+					catch (Exception)
 					{
 						if (tran.GetStatus() == TransactionStatus.Started)
 						{
