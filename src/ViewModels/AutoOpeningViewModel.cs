@@ -849,7 +849,6 @@ namespace EllaNia.ViewModels
         internal List<ElementId> CreateOpeningByWall(Autodesk.Revit.DB.Element wallElem, UIApplication uiApp, ref int failedTimes, Transform linkDocTransform = null, Document wallDoc = null)
         {
             List<ElementId> openingIds = new List<ElementId>();
-            List<Element> newCreateElem = new List<Element>();
             Document doc = uiApp.ActiveUIDocument.Document;
             // wallDoc is given a default here, but is not read anywhere further in this method.
             if (wallDoc == null)
@@ -905,9 +904,9 @@ namespace EllaNia.ViewModels
                 {
                     if (solid == null) continue;
                     //针对装配件会报错
-                    ElementIntersectsSolidFilter slidFilter = new ElementIntersectsSolidFilter(solid);
+                    ElementIntersectsSolidFilter solidFilter = new ElementIntersectsSolidFilter(solid);
                     // A curve crossing several solids of the host is added once per solid.
-                    var ps = new FilteredElementCollector(doc, pipes).WherePasses(slidFilter).ToList();
+                    var ps = new FilteredElementCollector(doc, pipes).WherePasses(solidFilter).ToList();
                     intersectPipelines.AddRange(ps);
                 }
                 foreach (var p in intersectPipelines)
@@ -1022,11 +1021,11 @@ namespace EllaNia.ViewModels
                                             continue;
                                         }
                                         //针对装配件会报错
-                                        ElementIntersectsSolidFilter slidFilter = new ElementIntersectsSolidFilter(wallSolid);
+                                        ElementIntersectsSolidFilter solidFilter = new ElementIntersectsSolidFilter(wallSolid);
                                         // Each hit keeps its link transform and document, so its
                                         // location line can be moved back into host coordinates
                                         // later.
-                                        var tuples = new FilteredElementCollector(linkDoc, linkPipeIds).WherePasses(slidFilter).ToList().Select(elem => new Tuple<Element, Transform, Document>(elem, linkDocTf, linkDoc));
+                                        var tuples = new FilteredElementCollector(linkDoc, linkPipeIds).WherePasses(solidFilter).ToList().Select(elem => new Tuple<Element, Transform, Document>(elem, linkDocTf, linkDoc));
                                         LinkIntersectionPipes.AddRange(tuples);
                                     }
                                     catch (Exception)
@@ -1232,8 +1231,8 @@ namespace EllaNia.ViewModels
                 foreach (var solid in mElemSolids)
                 {
                     if (solid == null) continue;
-                    ElementIntersectsSolidFilter slidFilter = new ElementIntersectsSolidFilter(solid);
-                    var walls = new FilteredElementCollector(doc, wallIds).WherePasses(slidFilter).ToList();
+                    ElementIntersectsSolidFilter solidFilter = new ElementIntersectsSolidFilter(solid);
+                    var walls = new FilteredElementCollector(doc, wallIds).WherePasses(solidFilter).ToList();
                     wallElems.AddRange(walls);
                 }
             }
@@ -1309,7 +1308,6 @@ namespace EllaNia.ViewModels
                     {
                         FilteredElementCollector wallFc = new FilteredElementCollector(linkDoc);
                         wallFc.WherePasses(mEPFamilyElementMulticlassFilter);
-                        var wallss = wallFc.Where(elem => wallBeamFilter.AllowElement(elem)).ToList();
                         var wallIdss = wallFc.Where(elem => wallBeamFilter.AllowElement(elem)).Select(x => x.Id).ToList();
                         if (wallIdss.Count != 0)
                         {
@@ -1436,7 +1434,6 @@ namespace EllaNia.ViewModels
                                 {
                                     BoundingBoxXYZ ioBox = io.get_BoundingBox(m_Doc.ActiveView);
                                     Outline ioOutline = new Outline(ioBox.Min, ioBox.Max);
-                                    Transform ioTf = new Transform((op as FamilyInstance).GetTransform());
                                     // Item1 is the box corner in the box's own coordinates and
                                     // Item2 is the corner in model coordinates. The width is
                                     // measured on Item1 and the placement point and height on
@@ -1595,7 +1592,6 @@ namespace EllaNia.ViewModels
         {
             FilteredElementCollector linkViewFc = new FilteredElementCollector(linkDoc);
             linkViewFc.OfCategory(BuiltInCategory.OST_Views).OfClass(typeof(View)).WhereElementIsNotElementType();
-            var default3DViews = linkViewFc.Where(x => (x as View).ViewType == ViewType.ThreeD);
             var linkView = linkViewFc.Where(x => x.Name == "{三维}" || x.Name == "{3D}").First() as View;
             return linkView;
         }
@@ -1813,19 +1809,11 @@ namespace EllaNia.ViewModels
                     .OrderBy(x => x.PipeDiameter)
                     .Select(x => x.PipeDiameter)
                     .FirstIndex(x => x == PToOInt);
-            int diameterOffset = 0;
             // The copy holds the sorted table rows before the marker, so the entry at that index is
             // the first row not smaller than the pipe; when the marker sorts last, it is the marker,
             // which gives the pipe size.
-            if (index != pipeOpeningSizeSetting_Round.Count - 1)
-            {
-                diameterOffset = pipeOpeningSizeSetting_Round.ElementAt(index).OpeningDiameter;
-            }
-            else
-            { 
-                diameterOffset = pipeOpeningSizeSetting_Round.ElementAt(index).OpeningDiameter;
-            }
-            return ((double)diameterOffset) / 304.8;
+            int openingDiameter = pipeOpeningSizeSetting_Round.ElementAt(index).OpeningDiameter;
+            return openingDiameter / 304.8;
         }
 
         /// <summary>
@@ -1845,19 +1833,9 @@ namespace EllaNia.ViewModels
                     .OrderBy(x => x.PipeDiameter)
                     .Select(x => x.PipeDiameter)
                     .FirstIndex(x => x == PToOInt);
-            int szOffset = 0;
-            int hdOffset = 0;
-            if (index != openingDict.Count - 1)
-            {
-                szOffset = openingDict.ElementAt(index).OpeningWidth;
-                hdOffset = openingDict.ElementAt(index).OpeningHeight;
-            }
-            else
-            {
-                szOffset = openingDict.ElementAt(index).OpeningWidth;
-                hdOffset = openingDict.ElementAt(index).OpeningHeight;
-            }
-            return new Tuple<double, double>(szOffset / 304.8, hdOffset / 304.8);
+            int openingWidth = openingDict.ElementAt(index).OpeningWidth;
+            int openingHeight = openingDict.ElementAt(index).OpeningHeight;
+            return new Tuple<double, double>(openingWidth / 304.8, openingHeight / 304.8);
         }
         //用于计算洞口偏移
 
@@ -2127,8 +2105,8 @@ namespace EllaNia.ViewModels
                          {
                              // The normal is taken at UV (0,0), which gives one representative
                              // direction for a planar face.
-                             var faceNomral = x.ComputeNormal(new UV());//获取面在原点参数处的法线
-                             if (faceNomral.IsAlmostEqualTo(beamDir) || faceNomral.IsAlmostEqualTo(-beamDir))
+                             var faceNormal = x.ComputeNormal(new UV());//获取面在原点参数处的法线
+                             if (faceNormal.IsAlmostEqualTo(beamDir) || faceNormal.IsAlmostEqualTo(-beamDir))
                              {
                                  return true;
                              }
