@@ -132,8 +132,6 @@ namespace EllaNia.ViewModels
                 }
 
                 _RectOpenSizeDict = value;
-
-                _RectOpenSizeDict = value;
                 RaisePropertyChanged("RectOpenSizeDict");
 
             }
@@ -777,13 +775,7 @@ namespace EllaNia.ViewModels
         /// </summary>
         private void RectModel_eventDataUpdate(PipeOpeningSizeSetting_Rect obj)
         {
-            ObservableCollection<PipeOpeningSizeSetting_Rect> dictClone = new ObservableCollection<PipeOpeningSizeSetting_Rect>();
-
-            // This points at the live collection, so the sort reads the current rows. The instance
-            // created just above is not used.
-            dictClone = RectOpenSizeDict;
-
-            RectOpenSizeDict = new ObservableCollection<PipeOpeningSizeSetting_Rect>(dictClone.OrderBy(x => x.PipeDiameter).ToList());
+            RectOpenSizeDict = new ObservableCollection<PipeOpeningSizeSetting_Rect>(RectOpenSizeDict.OrderBy(x => x.PipeDiameter).ToList());
         }
         /// <summary>
         /// This is the round table counterpart of RectModel_eventDataUpdate, re-sorting by
@@ -791,11 +783,7 @@ namespace EllaNia.ViewModels
         /// </summary>
         private void RoundModel_eventDataUpdate(PipeOpeningSizeSetting_Round obj)
         {
-            ObservableCollection<PipeOpeningSizeSetting_Round> dictClone = new ObservableCollection<PipeOpeningSizeSetting_Round>();
-
-            dictClone = RoundOpenSizeDict;
-
-            RoundOpenSizeDict = new ObservableCollection<PipeOpeningSizeSetting_Round>(dictClone.OrderBy(x => x.PipeDiameter).ToList());
+            RoundOpenSizeDict = new ObservableCollection<PipeOpeningSizeSetting_Round>(RoundOpenSizeDict.OrderBy(x => x.PipeDiameter).ToList());
         }
     }
 }
