@@ -336,7 +336,7 @@ namespace EllaNia.ViewModels
                 {
                     IsLineColorChecked = this.IsLineColorChecked,
                     IsFillColorChecked = this.IsFillColorChecked,
-                    ViewFilterDatal = ViewFilterData
+                    ViewFilterData = ViewFilterData
                 };
                 dataList.Add(initData);
             }
@@ -413,7 +413,7 @@ namespace EllaNia.ViewModels
                 }
             }
             this.FiltersItemSource = RemainFiltersItemSource;
-            this._DeleFiltersHandler.IsDeleteFormProject = false;
+            this._DeleFiltersHandler.IsDeleteFromProject = false;
             this._DeleFiltersHandler.needDeleFilterIds.AddRange(Ids);
             this._DeleFltHandlerEvent.Raise();
         }
@@ -445,7 +445,7 @@ namespace EllaNia.ViewModels
                 }
             }
             this.FiltersItemSource = RemainFiltersItemSource;
-            this._DeleProjFiltersHandler.IsDeleteFormProject = true;
+            this._DeleProjFiltersHandler.IsDeleteFromProject = true;
             this._DeleProjFiltersHandler.needDeleFilterIds.AddRange(Ids);
             this._DeleProjFltHandlerEvent.Raise();
         }
@@ -461,7 +461,7 @@ namespace EllaNia.ViewModels
             {
                 if (m_WpfWin.dg.ItemContainerGenerator.ContainerFromIndex(i) is DataGridRow row)
                 {
-                    row.IsSelected = !row.IsSelected ? true : false;
+                    row.IsSelected = !row.IsSelected;
                 }
             }
         }
@@ -488,8 +488,7 @@ namespace EllaNia.ViewModels
         #region KeyBoard and Mouse BG global hook 键盘鼠标全局勾子
         private void GlobalHookKeyUpExt(object sender, System.Windows.Forms.KeyEventArgs e)
         {
-            // 27 is the Escape key code.
-            if (e.KeyValue == 27)
+            if (e.KeyValue == (int)Keys.Escape)
             {
                 this.WindowBtnCommand.Execute(null);
             }
@@ -508,7 +507,7 @@ namespace EllaNia.ViewModels
 
         public class ExternalEventInitData
         {
-            public ViewFilterData ViewFilterDatal;
+            public ViewFilterData ViewFilterData;
             public bool IsLineColorChecked;
             public bool IsFillColorChecked;
         }
@@ -536,7 +535,7 @@ namespace EllaNia.ViewModels
                     trans.Start();
                     foreach (var initData in initDataList)
                     {
-                        var ViewFilterData = initData.ViewFilterDatal;
+                        var ViewFilterData = initData.ViewFilterData;
                         var IsLineColorChecked = initData.IsLineColorChecked;
                         var IsFillColorChecked = initData.IsFillColorChecked;
 
@@ -610,9 +609,9 @@ namespace EllaNia.ViewModels
         public class DeleteViewFiltersHandler : IExternalEventHandler
         {
             public List<ElementId> needDeleFilterIds = new List<ElementId>();
-            public bool IsDeleteFormProject;
+            public bool IsDeleteFromProject;
             /// <summary>
-            /// The view model keeps one handler for each mode, so IsDeleteFormProject decides
+            /// The view model keeps one handler for each mode, so IsDeleteFromProject decides
             /// whether the listed filters are deleted from the document or only removed from the
             /// active view. The list is emptied once applied.
             /// </summary>
@@ -625,7 +624,7 @@ namespace EllaNia.ViewModels
                 using (var trans = new Transaction(doc, "删除视图过滤器"))
                 {
                     trans.Start();
-                    if (IsDeleteFormProject)
+                    if (IsDeleteFromProject)
                     {
                         // Deleting a FilterElement removes it from every view that references it.
                         needDeleFilterIds.ForEach(id => doc.Delete(id));

@@ -23,8 +23,8 @@ namespace EllaNia.Views
 		private void NumericTextBox_LostFocus(object sender, RoutedEventArgs e)
 		{
 			var viewModel = grid.DataContext as FastVVViewModel;
-			var viewId = viewModel.FiltersItemSource[dg.SelectedIndex].ElemId;
-			viewModel.VisibilityChangeCmd.Execute(viewId);
+			var filterId = viewModel.FiltersItemSource[dg.SelectedIndex].ElemId;
+			viewModel.VisibilityChangeCmd.Execute(filterId);
 		}
 	}
 }

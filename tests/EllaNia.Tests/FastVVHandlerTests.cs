@@ -20,7 +20,7 @@ namespace EllaNia.Tests
         private static FastVVViewModel.ExternalEventInitData Row(Host h, FilterElement f, bool visible, byte[] color, int transparency, bool line, bool fill)
         {
             var data = new ViewFilterData(h.Plan, f) { FilterVisible = visible, Color = color, Transparency = transparency };
-            return new FastVVViewModel.ExternalEventInitData { ViewFilterDatal = data, IsLineColorChecked = line, IsFillColorChecked = fill };
+            return new FastVVViewModel.ExternalEventInitData { ViewFilterData = data, IsLineColorChecked = line, IsFillColorChecked = fill };
         }
 
         private static void Raise(Host h, IExternalEventHandler handler)
@@ -89,7 +89,7 @@ namespace EllaNia.Tests
             var gone = Filter(h, "gone");
             var kept = Filter(h, "kept");
 
-            Raise(h, new FastVVViewModel.DeleteViewFiltersHandler { IsDeleteFormProject = fromProject, needDeleFilterIds = new List<ElementId> { gone.Id } });
+            Raise(h, new FastVVViewModel.DeleteViewFiltersHandler { IsDeleteFromProject = fromProject, needDeleFilterIds = new List<ElementId> { gone.Id } });
 
             Assert.Equal(new[] { kept.Id }, h.Plan.GetFilters());
             Assert.Equal(fromProject, h.Doc.GetElement(gone.Id) == null);
