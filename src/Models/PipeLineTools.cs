@@ -95,7 +95,7 @@ namespace EllaNia.Models
         /// sprinklers on the way. The three lists are shared accumulators across all recursion
         /// levels.
         /// </summary>
-        public static void BackAlConnectedElems(Connector connector,
+        public static void BackAllConnectedElems(Connector connector,
             ref List<ElementId> ConnectedElemListId,
             ref List<Connector> ConnsOfHorizontal,
             ref List<Element> allSprinkler)
@@ -179,7 +179,7 @@ namespace EllaNia.Models
                     {
                         continue;
                     }
-                    BackAlConnectedElems(conn, ref ConnectedElemListId, ref ConnsOfHorizontal, ref allSprinkler);
+                    BackAllConnectedElems(conn, ref ConnectedElemListId, ref ConnsOfHorizontal, ref allSprinkler);
                 }
             }
             else if (cuElement != null && cuElement.GetType().ToString() == "Autodesk.Revit.DB.FamilyInstance") //族
@@ -200,7 +200,7 @@ namespace EllaNia.Models
                     {
                         continue;
                     }
-                    BackAlConnectedElems(conn, ref ConnectedElemListId, ref ConnsOfHorizontal, ref allSprinkler);
+                    BackAllConnectedElems(conn, ref ConnectedElemListId, ref ConnsOfHorizontal, ref allSprinkler);
                 }
             }
             else
@@ -215,7 +215,7 @@ namespace EllaNia.Models
             {
                 return cuConner.IsConnectedTo(connector);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -246,7 +246,7 @@ namespace EllaNia.Models
         /// <param name="newConns"></param>
         /// <param name="connPoint"></param>
         /// <returns></returns>
-        public static Connector FindConnecot(List<Connector> newConns, XYZ connPoint)
+        public static Connector FindConnector(List<Connector> newConns, XYZ connPoint)
         {
             // -1 marks "nothing chosen yet"; distances are never negative, so the first connector
             // always sets the baseline. An empty list returns null.
@@ -274,7 +274,7 @@ namespace EllaNia.Models
         /// <param name="elem"></param>
         /// <param name="point"></param>
         /// <returns></returns>
-        public static Connector FindConnecot(Element elem, XYZ point)
+        public static Connector FindConnector(Element elem, XYZ point)
         {
             Connector conn = null;
             double v = -1;
@@ -397,7 +397,7 @@ namespace EllaNia.Models
             {
                 // The copy inherits type, size and parameters, then is trimmed to the start piece.
                 ICollection<ElementId> collection = ElementTransformUtils.CopyElement(document, mepCurve.Id, new XYZ(0, 0, 0));
-                Element newmep = document.GetElement(collection.ElementAt<ElementId>(0));
+                Element newmep = document.GetElement(collection.ElementAt(0));
                 MEPCurve newmepcurve = newmep as MEPCurve;
                 (newmepcurve.Location as LocationCurve).Curve = upLine;
                 SetlocationCurve(newmep, upLine as Line);
@@ -469,19 +469,19 @@ namespace EllaNia.Models
             LocationCurve curve = null;
             if (newmep is Duct)
             {
-                curve = (newmep as Duct).Location as LocationCurve;
+                curve = newmep.Location as LocationCurve;
             }
             else if (newmep is Pipe)
             {
-                curve = (newmep as Pipe).Location as LocationCurve;
+                curve = newmep.Location as LocationCurve;
             }
             else if (newmep is Conduit)
             {
-                curve = (newmep as Conduit).Location as LocationCurve;
+                curve = newmep.Location as LocationCurve;
             }
             else if (newmep is CableTray)
             {
-                curve = (newmep as CableTray).Location as LocationCurve;
+                curve = newmep.Location as LocationCurve;
             }
             curve.Curve = line;
         }

@@ -71,8 +71,8 @@ namespace EllaNia.Tests
             var h = new Host();
             var f = h.Fitting(new XYZ(9, 0, 0), new XYZ(1, 0, 0), new XYZ(5, 0, 0));
             var list = f.MEPModel.ConnectorManager.Connectors.Cast<Connector>().ToList();
-            Assert.Same(list[1], PipeLineTools.FindConnecot(list, new XYZ(2, 1, 0)));
-            Assert.Null(PipeLineTools.FindConnecot(new List<Connector>(), O));
+            Assert.Same(list[1], PipeLineTools.FindConnector(list, new XYZ(2, 1, 0)));
+            Assert.Null(PipeLineTools.FindConnector(new List<Connector>(), O));
         }
 
         [Fact]
@@ -82,8 +82,8 @@ namespace EllaNia.Tests
             var f = h.Fitting(new XYZ(5, 0, 0));
             f.MEPModel.ConnectorManager.Connectors.Insert(new Connector(f, new XYZ(1, 0, 0), Domain.DomainPiping, ConnectorType.Logical));
             var pipe = h.Pipe(O, E);
-            Assert.Same(At(f, new XYZ(5, 0, 0)), PipeLineTools.FindConnecot(f, new XYZ(1, 0, 0)));
-            Assert.Same(At(pipe, E), PipeLineTools.FindConnecot(pipe, new XYZ(8, 1, 0)));
+            Assert.Same(At(f, new XYZ(5, 0, 0)), PipeLineTools.FindConnector(f, new XYZ(1, 0, 0)));
+            Assert.Same(At(pipe, E), PipeLineTools.FindConnector(pipe, new XYZ(8, 1, 0)));
         }
 
         [Fact]
@@ -101,7 +101,7 @@ namespace EllaNia.Tests
             Join(highRiser, main, p9); Join(tee, branch, b);
 
             var ids = new List<ElementId>(); var horizontal = new List<Connector>(); var sprinklers = new List<Element>();
-            PipeLineTools.BackAlConnectedElems(At(main, p9), ref ids, ref horizontal, ref sprinklers);
+            PipeLineTools.BackAllConnectedElems(At(main, p9), ref ids, ref horizontal, ref sprinklers);
 
             Assert.Equal(new[] { highRiser.Id, tee.Id, lowRiser.Id, sprinkler.Id }.OrderBy(i => i.IntegerValue), ids.OrderBy(i => i.IntegerValue));
             Assert.Same(sprinkler, Assert.Single(sprinklers));
@@ -121,7 +121,7 @@ namespace EllaNia.Tests
             Join(top, left, a1); Join(top, right, a2); Join(bottom, left, b1); Join(bottom, right, b2); Join(top, feed, a3);
 
             var ids = new List<ElementId>(); var horizontal = new List<Connector>(); var sprinklers = new List<Element>();
-            PipeLineTools.BackAlConnectedElems(At(feed, a3), ref ids, ref horizontal, ref sprinklers);
+            PipeLineTools.BackAllConnectedElems(At(feed, a3), ref ids, ref horizontal, ref sprinklers);
 
             Assert.Equal(new[] { top.Id, bottom.Id, left.Id, right.Id }.OrderBy(i => i.IntegerValue), ids.OrderBy(i => i.IntegerValue));
             Assert.Empty(horizontal);
