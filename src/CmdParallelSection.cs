@@ -153,11 +153,11 @@ namespace EllaNia
 		public static Transform GetTransformByLineDir(XYZ pipeLineOrientation, XYZ origin, string dirType)
 		{
 			var tf = Transform.Identity;
-			var normalizedPipeLineOrientation = new XYZ(pipeLineOrientation.X, pipeLineOrientation.Y, 0);
+			var horizontalPipeLineOrientation = new XYZ(pipeLineOrientation.X, pipeLineOrientation.Y, 0);
 			if (dirType == "顺方向")
 			{
 				var z = XYZ.BasisZ;
-				var x = normalizedPipeLineOrientation.CrossProduct(z).Normalize();
+				var x = horizontalPipeLineOrientation.CrossProduct(z).Normalize();
 				var y = z.CrossProduct(x);
 				tf.BasisY = z;
 				tf.BasisZ = x;
@@ -168,7 +168,7 @@ namespace EllaNia
 			else if (dirType == "反方向")
 			{
 				var z = XYZ.BasisZ;
-				var x = normalizedPipeLineOrientation.CrossProduct(z).Normalize();
+				var x = horizontalPipeLineOrientation.CrossProduct(z).Normalize();
 				var y = z.CrossProduct(x);
 				tf.BasisY = z;
 				tf.BasisZ = x;

@@ -887,13 +887,13 @@ namespace EllaNia.ViewModels
             // The selection filter built for whole-line picking doubles as the MEP curve type
             // filter. It keeps pipes, ducts and trays that are switched on and not vertical.
             var mepCurveFilter = GetCurrentSelFilter(true, false);
-            FilteredElementCollector pipeFileCollector = new FilteredElementCollector(doc);
+            FilteredElementCollector pipeCollector = new FilteredElementCollector(doc);
             BoundingBoxIntersectsFilter outlineFilter = new BoundingBoxIntersectsFilter(outline);
             // A cheap bounding-box pass runs first. The solid-intersection filter below then runs
             // only on these candidates.
-            pipeFileCollector.WherePasses(outlineFilter).OfClass(typeof(MEPCurve));
-            var pipes = pipeFileCollector.Where(x => mepCurveFilter.AllowElement(x)).Select(x => x.Id).Distinct().ToList();//项目内在墙体范围内的管道
-            pipeFileCollector.Dispose();
+            pipeCollector.WherePasses(outlineFilter).OfClass(typeof(MEPCurve));
+            var pipes = pipeCollector.Where(x => mepCurveFilter.AllowElement(x)).Select(x => x.Id).Distinct().ToList();//项目内在墙体范围内的管道
+            pipeCollector.Dispose();
 
             //过滤时，如果开洞直径过小，连接都开洞给过滤掉。
 
