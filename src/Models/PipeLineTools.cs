@@ -469,19 +469,19 @@ namespace EllaNia.Models
             LocationCurve curve = null;
             if (newmep is Duct)
             {
-                curve = newmep.Location as LocationCurve;
+                curve = (newmep as Duct).Location as LocationCurve;
             }
             else if (newmep is Pipe)
             {
-                curve = newmep.Location as LocationCurve;
+                curve = (newmep as Pipe).Location as LocationCurve;
             }
             else if (newmep is Conduit)
             {
-                curve = newmep.Location as LocationCurve;
+                curve = (newmep as Conduit).Location as LocationCurve;
             }
             else if (newmep is CableTray)
             {
-                curve = newmep.Location as LocationCurve;
+                curve = (newmep as CableTray).Location as LocationCurve;
             }
             curve.Curve = line;
         }
